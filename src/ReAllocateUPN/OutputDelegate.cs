@@ -1,0 +1,4 @@
+namespace ReAllocateUPN
+{
+    internal delegate void OutputDelegate(string message);
+}

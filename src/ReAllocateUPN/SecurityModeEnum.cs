@@ -1,0 +1,8 @@
+namespace ReAllocateUPN
+{
+    internal enum SecurityModeEnum
+    {
+        SecurityModeSQLServer,
+        SecurityModeWindows
+    }
+}
