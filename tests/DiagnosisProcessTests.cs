@@ -16,7 +16,7 @@ namespace ReAllocateUPN
 
         public DiagnosisProcessTests()
         {
-            server = Process.Start(new ProcessStartInfo("python3", Path.GetFullPath("sqlserver.py") + " 0 sa secret")
+            server = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sqlserver.py") + "\" 0 sa secret")
                 { WorkingDirectory = folder, UseShellExecute = false, RedirectStandardOutput = true });
             process.ServerName = server.StandardOutput.ReadLine().Split(' ')[5];
             process.DatabaseName = "school";
@@ -34,6 +34,12 @@ namespace ReAllocateUPN
         public void LoginIsRefusedForAWrongPassword()
         {
             Assert.False(process.AttemptDatabaseLogin("sa", "wrong", SecurityModeEnum.SecurityModeSQLServer));
+        }
+
+        [Fact]
+        public void ScriptReturnsTheRowsItSelects()
+        {
+            Assert.Equal("B2", process.ExecuteScriptToDataSet("select 'A1' upn union select 'B2'").Tables[0].Rows[1][0]);
         }
 
         [Fact]

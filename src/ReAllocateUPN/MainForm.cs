@@ -38,7 +38,6 @@ namespace ReAllocateUPN
                     write("Login failed.");
                 }
             };
-
         }
 
         private void write(string message)
