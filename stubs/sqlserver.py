@@ -4,7 +4,7 @@ import socketserver, sqlite3, sys
 from struct import pack, unpack_from
 
 PROPERTIES = {'Edition': 'Stand-in', 'ProductVersion': '1.0', 'ProductLevel': 'RTM', 'EngineEdition': 2}
-LOGINACK = b'\xad\x0a\0\x01\x74\0\0\x04\0\x01\0\0\0'
+LOGINACK = b'\xad\x0a\0\x01\x74\0\0\x04\0\x01\0\0\0'  # interface 1, TDS 7.4, no program name, version 1
 
 def varchar(text, size='B', unit=1):
     return pack('<' + size, len(text) * unit) + text.encode('utf-16le')
